@@ -1,0 +1,668 @@
+using System;
+using HardwareFingerprinting;
+using System.Management;
+using System.Text;
+using System.Collections;
+
+namespace HardwareFingerprinting
+{
+	internal sealed partial class CryptoFileService
+	{
+		/// <summary>
+		/// Joins up to four identity parts in the fixed order A, B, C, D. The separator from string
+		/// table entry 824 goes only between parts that are present, so there is never a leading or
+		/// trailing separator. Example: partA off with B and C on gives "B&lt;sep&gt;C".
+		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		internal static string JoinIdentityPartsA(bool partA, bool partB, bool partC, bool partD)
+		{
+			// With every flag false the result is the empty string. An enabled part that reads as
+			// empty still adds its separator when text is non-empty, so "A<sep>" is a possible
+			// result.
+			string text = "";
+			if (partA)
+			{
+				text = CryptoFileService.DBgOfj2y8C();
+			}
+			if (partB)
+			{
+				if (text.Length > 0)
+				{
+					text += ResourceTable.StringTable.ol99ukmDA(824);
+				}
+				text += CryptoFileService.BTHOnnPuCG();
+			}
+			if (partC)
+			{
+				if (text.Length > 0)
+				{
+					text += ResourceTable.StringTable.ol99ukmDA(824);
+				}
+				text += CryptoFileService.QnXOw88r21();
+			}
+			if (partD)
+			{
+				if (text.Length > 0)
+				{
+					text += ResourceTable.StringTable.ol99ukmDA(824);
+				}
+				text += CryptoFileService.J6JO6sHJxs();
+			}
+			return text;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		internal static string JoinIdentityPartsB(bool partA, bool partB, bool partC, bool partD)
+		{
+			string text = "";
+			if (partA)
+			{
+				text = CryptoFileService.ReadMachineId();
+			}
+			if (partB)
+			{
+				if (text.Length > 0)
+				{
+					text += ResourceTable.StringTable.ol99ukmDA(824);
+				}
+				text += CryptoFileService.BTHOnnPuCG();
+			}
+			if (partC)
+			{
+				if (text.Length > 0)
+				{
+					text += ResourceTable.StringTable.ol99ukmDA(824);
+				}
+				text += CryptoFileService.QnXOw88r21();
+			}
+			if (partD)
+			{
+				if (text.Length > 0)
+				{
+					text += ResourceTable.StringTable.ol99ukmDA(824);
+				}
+				text += CryptoFileService.J6JO6sHJxs();
+			}
+			return text;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		internal static string JoinIdentityPartsC(bool partA, bool partB, bool partC, bool partD)
+		{
+			string text = "";
+			if (partA)
+			{
+				text = CryptoFileService.DBgOfj2y8C();
+			}
+			if (partB)
+			{
+				if (text.Length > 0)
+				{
+					text += ResourceTable.StringTable.ol99ukmDA(824);
+				}
+				text += CryptoFileService.yNwOFRtbrf();
+			}
+			if (partC)
+			{
+				if (text.Length > 0)
+				{
+					text += ResourceTable.StringTable.ol99ukmDA(824);
+				}
+				text += CryptoFileService.Ey7OZHviZ2();
+			}
+			if (partD)
+			{
+				if (text.Length > 0)
+				{
+					text += ResourceTable.StringTable.ol99ukmDA(824);
+				}
+				text += CryptoFileService.ReadMachineId();
+			}
+			return text;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		internal static string JoinIdentityPartsD(bool partA, bool partB, bool partC, bool partD)
+		{
+			string text = "";
+			if (partA)
+			{
+				text = CryptoFileService.DBgOfj2y8C();
+			}
+			if (partB)
+			{
+				if (text.Length > 0)
+				{
+					text += ResourceTable.StringTable.ol99ukmDA(824);
+				}
+				text += CryptoFileService.yNwOFRtbrf();
+			}
+			if (partC)
+			{
+				if (text.Length > 0)
+				{
+					text += ResourceTable.StringTable.ol99ukmDA(824);
+				}
+				text += CryptoFileService.Ey7OZHviZ2();
+			}
+			if (partD)
+			{
+				if (text.Length > 0)
+				{
+					text += ResourceTable.StringTable.ol99ukmDA(824);
+				}
+				text += CryptoFileService.ReadPrimarySerial();
+			}
+			return text;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		internal static string BuildSampledFingerprintA(bool partA, bool partB, bool partC, bool partD)
+		{
+			string text = "";
+			// This is a static setting, so it affects every RSACryptoServiceProvider in the
+			// process, not only this call.
+			System.Security.Cryptography.RSACryptoServiceProvider.UseMachineKeyStore = true;
+			byte[] array;
+			if (partA)
+			{
+				// Indexes up to 15 are read from hash results, so L4h818p6n must return at least
+				// 16 bytes or this throws IndexOutOfRangeException.
+				array = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.DBgOfj2y8C()));
+				text += array[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = string.Concat(new string[]
+				{
+					text,
+					array[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
+					ResourceTable.StringTable.ol99ukmDA(824)
+				});
+			}
+			else
+			{
+				// A disabled first part seeds the text with entry 838, so the later hashes of the
+				// running text have a fixed starting input.
+				text = ResourceTable.StringTable.ol99ukmDA(838);
+			}
+			byte[] array2;
+			if (partB)
+			{
+				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.yNwOFRtbrf()));
+				text += array2[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = string.Concat(new string[]
+				{
+					text,
+					array2[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
+					ResourceTable.StringTable.ol99ukmDA(824)
+				});
+			}
+			else
+			{
+				// This hashes the accumulated text, so the bytes here depend on every earlier
+				// step. Reordering the steps or changing the byte indexes (15/7, 2/14, 1/9)
+				// changes every code this method produces.
+				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array2[15].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = text + array2[7].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+			}
+			byte[] array3;
+			if (partC)
+			{
+				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.Ey7OZHviZ2()));
+				text += array3[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = string.Concat(new string[]
+				{
+					text,
+					array3[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
+					ResourceTable.StringTable.ol99ukmDA(824)
+				});
+			}
+			else
+			{
+				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array3[2].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = text + array3[14].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+			}
+			byte[] array4;
+			if (partD)
+			{
+				array4 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadSecondarySerial()));
+				text += array4[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = string.Concat(new string[]
+				{
+					text,
+					array4[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
+					ResourceTable.StringTable.ol99ukmDA(824)
+				});
+			}
+			else
+			{
+				array4 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array4[1].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = text + array4[9].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+			}
+			// The final two bytes act as a check over the whole assembled string, including the
+			// separators.
+			byte[] array5 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
+			text += array5[1].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+			text += array5[9].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+			return text;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		internal static string BuildSampledFingerprintB(bool partA, bool partB, bool partC, bool partD)
+		{
+			string text = "";
+			System.Security.Cryptography.RSACryptoServiceProvider.UseMachineKeyStore = true;
+			byte[] array;
+			if (partA)
+			{
+				array = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.DBgOfj2y8C()));
+				text += array[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = string.Concat(new string[]
+				{
+					text,
+					array[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
+					ResourceTable.StringTable.ol99ukmDA(824)
+				});
+			}
+			else
+			{
+				text = ResourceTable.StringTable.ol99ukmDA(838);
+			}
+			byte[] array2;
+			if (partB)
+			{
+				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.yNwOFRtbrf()));
+				text += array2[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = string.Concat(new string[]
+				{
+					text,
+					array2[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
+					ResourceTable.StringTable.ol99ukmDA(824)
+				});
+			}
+			else
+			{
+				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array2[15].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = text + array2[7].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+			}
+			byte[] array3;
+			if (partC)
+			{
+				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.Ey7OZHviZ2()));
+				text += array3[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = string.Concat(new string[]
+				{
+					text,
+					array3[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
+					ResourceTable.StringTable.ol99ukmDA(824)
+				});
+			}
+			else
+			{
+				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array3[2].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = text + array3[14].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+			}
+			byte[] array4;
+			if (partD)
+			{
+				array4 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.fayOhSNBsp()));
+				text += array4[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = string.Concat(new string[]
+				{
+					text,
+					array4[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
+					ResourceTable.StringTable.ol99ukmDA(824)
+				});
+			}
+			else
+			{
+				array4 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array4[1].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = text + array4[9].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+			}
+			byte[] array5 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
+			text += array5[1].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+			text += array5[9].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+			return text;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		internal static string BuildSampledFingerprintC(bool partA, bool partB, bool partC, bool partD)
+		{
+			string text = "";
+			System.Security.Cryptography.RSACryptoServiceProvider.UseMachineKeyStore = true;
+			byte[] array;
+			if (partA)
+			{
+				array = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.DBgOfj2y8C()));
+				text += array[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = string.Concat(new string[]
+				{
+					text,
+					array[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
+					ResourceTable.StringTable.ol99ukmDA(824)
+				});
+			}
+			else
+			{
+				text = ResourceTable.StringTable.ol99ukmDA(838);
+			}
+			byte[] array2;
+			if (partB)
+			{
+				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.yNwOFRtbrf()));
+				text += array2[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = string.Concat(new string[]
+				{
+					text,
+					array2[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
+					ResourceTable.StringTable.ol99ukmDA(824)
+				});
+			}
+			else
+			{
+				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array2[15].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = text + array2[7].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+			}
+			byte[] array3;
+			if (partC)
+			{
+				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.Ey7OZHviZ2()));
+				text += array3[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = string.Concat(new string[]
+				{
+					text,
+					array3[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
+					ResourceTable.StringTable.ol99ukmDA(824)
+				});
+			}
+			else
+			{
+				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array3[2].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = text + array3[14].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+			}
+			byte[] array4;
+			if (partD)
+			{
+				array4 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadWmiSerial()));
+				text += array4[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = string.Concat(new string[]
+				{
+					text,
+					array4[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
+					ResourceTable.StringTable.ol99ukmDA(824)
+				});
+			}
+			else
+			{
+				array4 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array4[1].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				text = text + array4[9].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+			}
+			byte[] array5 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
+			text += array5[1].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+			text += array5[9].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+			return text;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static string ReadPrimarySerial()
+		{
+			// The flag is set before the query runs. A failed or empty read is therefore cached
+			// for the life of the process and never retried. A concurrent caller that passes this
+			// check early may get the cached field before it is assigned.
+			if (!CryptoFileService.cachedFlag01)
+			{
+				CryptoFileService.cachedFlag01 = true;
+				try
+				{
+					string text = string.Empty;
+					ManagementClass managementClass = new ManagementClass(ResourceTable.StringTable.ol99ukmDA(852));
+					ManagementObjectCollection instances = managementClass.GetInstances();
+					foreach (ManagementObject managementObject in instances)
+					{
+						try
+						{
+							// Only the first instance with a usable value is kept. Once text is
+							// non-empty this condition skips every remaining instance until the
+							// loop breaks.
+							if (text == string.Empty && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(886)] != null && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(886)].Value != null)
+							{
+								text = managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(886)].Value.ToString();
+								// Values containing entry 912, or whose property 930 upper-cased
+								// contains 952, or whose property 974 equals 1004 or 1014, are
+								// discarded. The loop then moves on to the next instance.
+								if (text.Length > 0 && text.IndexOf(ResourceTable.StringTable.ol99ukmDA(912)) >= 0)
+								{
+									text = "";
+								}
+								if (managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(930)] != null && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(930)].Value != null && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(930)].Value.ToString().ToUpper().IndexOf(ResourceTable.StringTable.ol99ukmDA(952)) >= 0)
+								{
+									text = "";
+								}
+								if (managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)] != null && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)].Value != null)
+								{
+									if (managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)].Value.ToString() == ResourceTable.StringTable.ol99ukmDA(1004))
+									{
+										text = "";
+									}
+									if (managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)].Value.ToString() == ResourceTable.StringTable.ol99ukmDA(1014))
+									{
+										text = "";
+									}
+								}
+								if (text.Length != 0)
+								{
+									break;
+								}
+								// Resets the text so the next instance can pass the text ==
+								// string.Empty check above.
+								text = string.Empty;
+							}
+						}
+						catch
+						{
+						}
+					}
+					if (text == string.Empty)
+					{
+						text = "";
+					}
+					CryptoFileService.cachedText01 = text;
+					if (CryptoFileService.cachedText01.Length > 0)
+					{
+						string text3 = CryptoFileService.cachedText01;
+						char[] array = new char[1];
+						array[0] = '\\';
+						// Keeps only the segment after the last backslash. Example: "A\B\C"
+						// becomes "C". A value with no backslash is kept whole.
+						string[] array2 = text3.Split(array);
+						CryptoFileService.cachedText01 = array2[array2.Length - 1];
+					}
+				}
+				catch
+				{
+					// Any failure of the query itself yields the empty string, and the empty
+					// string is cached.
+					CryptoFileService.cachedText01 = "";
+				}
+			}
+			return CryptoFileService.cachedText01;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static string ReadSecondarySerial()
+		{
+			if (!CryptoFileService.cachedFlag02)
+			{
+				CryptoFileService.cachedFlag02 = true;
+				try
+				{
+					string text = string.Empty;
+					ManagementClass managementClass = new ManagementClass(ResourceTable.StringTable.ol99ukmDA(852));
+					ManagementObjectCollection instances = managementClass.GetInstances();
+					foreach (ManagementObject managementObject in instances)
+					{
+						try
+						{
+							if (text == string.Empty && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(886)] != null && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(886)].Value != null)
+							{
+								text = managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(886)].Value.ToString();
+								if (text.Length > 0 && text.IndexOf(ResourceTable.StringTable.ol99ukmDA(912)) >= 0)
+								{
+									text = "";
+								}
+								if (managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)] != null && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)].Value != null)
+								{
+									if (managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)].Value.ToString() == ResourceTable.StringTable.ol99ukmDA(1004))
+									{
+										text = "";
+									}
+									if (managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)].Value.ToString() == ResourceTable.StringTable.ol99ukmDA(1014))
+									{
+										text = "";
+									}
+								}
+								if (text.Length != 0)
+								{
+									break;
+								}
+								text = string.Empty;
+							}
+						}
+						catch
+						{
+						}
+					}
+					if (text == string.Empty)
+					{
+						text = "";
+					}
+					CryptoFileService.cachedText02 = text;
+					if (CryptoFileService.cachedText02.Length > 0)
+					{
+						string text3 = CryptoFileService.cachedText02;
+						char[] array = new char[1];
+						array[0] = '\\';
+						string[] array2 = text3.Split(array);
+						CryptoFileService.cachedText02 = array2[array2.Length - 1];
+					}
+				}
+				catch
+				{
+					CryptoFileService.cachedText02 = "";
+				}
+			}
+			return CryptoFileService.cachedText02;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static string ReadWmiSerial()
+		{
+			// Returns the cached result, including an empty one, without querying again.
+			if (CryptoFileService.cachedFlag03)
+			{
+				return CryptoFileService.cachedText03;
+			}
+			CryptoFileService.cachedFlag03 = true;
+			try
+			{
+				ArrayList arrayList = new ArrayList();
+				ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(ResourceTable.StringTable.ol99ukmDA(1026));
+				foreach (ManagementObject managementObject in managementObjectSearcher.Get())
+				{
+					// Skips instances without property 1088, and instances whose property 974
+					// equals entry 1004 or 1014. Instances whose property 930 equals 1108 are also
+					// dropped.
+					if (managementObject[ResourceTable.StringTable.ol99ukmDA(1088)] != null && managementObject[ResourceTable.StringTable.ol99ukmDA(974)] != null && managementObject[ResourceTable.StringTable.ol99ukmDA(974)].ToString() != ResourceTable.StringTable.ol99ukmDA(1004) && managementObject[ResourceTable.StringTable.ol99ukmDA(974)].ToString() != ResourceTable.StringTable.ol99ukmDA(1014))
+					{
+						bool flag = true;
+						if (managementObject[ResourceTable.StringTable.ol99ukmDA(930)] != null && managementObject[ResourceTable.StringTable.ol99ukmDA(930)].ToString() == ResourceTable.StringTable.ol99ukmDA(1108))
+						{
+							flag = false;
+						}
+						if (flag)
+						{
+							if (managementObject[ResourceTable.StringTable.ol99ukmDA(1142)] != null)
+							{
+								object obj = managementObject[ResourceTable.StringTable.ol99ukmDA(1142)];
+								// A value that is blank or starts with char 31 is treated as
+								// unusable. In that case the instance's 1088 key is kept so the
+								// second query can be searched for it.
+								if (obj != null && !(obj.ToString().Trim() == string.Empty) && obj.ToString()[0] != Convert.ToChar(31))
+								{
+									CryptoFileService.cachedText03 = obj.ToString().Trim();
+									return CryptoFileService.cachedText03;
+								}
+							}
+							// Candidates are kept in discovery order, so the first matching
+							// candidate in this order wins in the second pass.
+							arrayList.Add(managementObject[ResourceTable.StringTable.ol99ukmDA(1088)].ToString());
+						}
+					}
+				}
+				managementObjectSearcher = new ManagementObjectSearcher(ResourceTable.StringTable.ol99ukmDA(1170));
+				ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
+				// For each candidate key, scans the second query for a row whose property 1240
+				// matches it. An unusable value there ends the scan for that key only, and the
+				// next candidate is tried.
+				foreach (string text in arrayList)
+				{
+					foreach (ManagementObject managementObject2 in managementObjectCollection)
+					{
+						if (managementObject2[ResourceTable.StringTable.ol99ukmDA(1240)] != null)
+						{
+							string text2 = managementObject2[ResourceTable.StringTable.ol99ukmDA(1240)].ToString();
+							if (text2 == text && managementObject2[ResourceTable.StringTable.ol99ukmDA(1142)] != null)
+							{
+								object obj2 = managementObject2[ResourceTable.StringTable.ol99ukmDA(1142)];
+								if (obj2 == null || obj2.ToString() == string.Empty || obj2.ToString()[0] == Convert.ToChar(31))
+								{
+									break;
+								}
+								// Unlike the first pass, this value also has every occurrence of
+								// entry 244 removed.
+								CryptoFileService.cachedText03 = obj2.ToString().Trim().Replace(ResourceTable.StringTable.ol99ukmDA(244), "");
+								return CryptoFileService.cachedText03;
+							}
+						}
+					}
+				}
+			}
+			catch
+			{
+				CryptoFileService.cachedText03 = "";
+			}
+			// Reached when no candidate produced a value or the query threw. The empty result is
+			// cached and returned.
+			CryptoFileService.cachedText03 = "";
+			return "";
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static string ReadMachineId()
+		{
+			if (!CryptoFileService.cachedFlag04)
+			{
+				CryptoFileService.cachedFlag04 = true;
+				try
+				{
+					// Any exception from the provider is replaced by the fixed fallback from entry
+					// 1250. That fallback is cached, so every machine where the provider fails
+					// gets the same ID.
+					CryptoFileService.cachedText04 = CryptoFileService.MachineIdProvider.l2sp2GeQSZ();
+				}
+				catch
+				{
+					CryptoFileService.cachedText04 = ResourceTable.StringTable.ol99ukmDA(1250);
+				}
+			}
+			return CryptoFileService.cachedText04;
+		}
+	}
+}
