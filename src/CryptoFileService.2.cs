@@ -21,6 +21,53 @@ namespace HardwareFingerprinting
     {
         internal sealed partial class InfoSerializer
         {
+            public bool IsFontLocked;
+            public DateTime ExpiryDate;
+            public DataSource KeyStore = new DataSource();
+            public bool IsExpired;
+            public bool AllowOffline;
+            public bool IsVerified;
+            public bool AllowExtension;
+            public bool EnableTrialMode;
+            public bool IsLifetime;
+            public LicenseEnums.ControlAnchor Alignment;
+            public int LicenseCount;
+            public bool IsBlocked;
+            public bool IsItalic;
+            public byte[] KeyData;
+            public bool JKNEC4SXyS;
+            public int MaxUsers;
+            public int MaxActivations;
+            public string ActivationCode;
+            public LicenseDocument Document;
+            public System.Collections.Hashtable Attributes = new System.Collections.Hashtable();
+            public bool Ifld8hJ4S4;
+            public string Description = "";
+            public string CachePath = "";
+            public string furdAu8J0I = "";
+            public string ArchivePath = "";
+            public string bnAdvlWarg = "";
+            public string ClientVersion = "";
+
+            /// <summary>Sets the six paths from the root element's attributes of the same names.</summary>
+            public void ReadDocument(LicenseDocument e)
+            {
+                var o = e.GetRoot();
+
+                Description = o.GetAttribute(nameof(Description)) ?? "";
+                CachePath = o.GetAttribute(nameof(CachePath)) ?? "";
+                furdAu8J0I = o.GetAttribute(nameof(furdAu8J0I)) ?? "";
+                ArchivePath = o.GetAttribute(nameof(ArchivePath)) ?? "";
+                bnAdvlWarg = o.GetAttribute(nameof(bnAdvlWarg)) ?? "";
+                ClientVersion = o.GetAttribute(nameof(ClientVersion)) ?? "";
+            }
+
+            /// <summary>The path resolved against the folder of the file; an absolute path stays.</summary>
+            public string ResolvePath(string e, string o)
+            {
+                return Path.Combine(Path.GetDirectoryName(Path.GetFullPath(e)), o);
+            }
+
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void ApplyDocument(LicenseDocument e)
             {
@@ -711,6 +758,18 @@ namespace HardwareFingerprinting
             public NativePoint Left;
             public NativeSize Right;
             public nint Token;
+        }
+
+        private struct NativePoint
+        {
+        }
+
+        private struct NativeSize
+        {
+        }
+
+        private struct NativeMetadata
+        {
         }
 
         private struct NativeHeader

@@ -664,5 +664,104 @@ namespace HardwareFingerprinting
 			}
 			return CryptoFileService.cachedText04;
 		}
+
+		internal static bool cachedFlag01;
+		internal static bool cachedFlag02;
+		internal static bool cachedFlag03;
+		internal static bool cachedFlag04;
+		internal static string cachedText01;
+		internal static string cachedText02;
+		internal static string cachedText03;
+		internal static string cachedText04;
+
+		// The AES key and IV of the files that the library reads.
+		internal static readonly byte[] FileKey = new byte[] { 0x3A, 0x91, 0x5C, 0x0E, 0xD7, 0x62, 0xB4, 0x28, 0x7F, 0xC1, 0x13, 0xE8, 0x46, 0x9D, 0x05, 0xAB };
+		internal static readonly byte[] FileIV = new byte[] { 0x6B, 0x1F, 0xE2, 0x94, 0x38, 0xCD, 0x70, 0x0A, 0xB9, 0x57, 0x2E, 0xF3, 0x81, 0x4C, 0xD5, 0x19 };
+
+		/// <summary>Decrypts the stream (AES, CBC, PKCS7), from its start when fromStart is set.</summary>
+		internal byte[] DecryptStream(System.IO.Stream stream, bool fromStart)
+		{
+			if (fromStart)
+			{
+				stream.Position = 0;
+			}
+			using (System.Security.Cryptography.Aes aes = System.Security.Cryptography.Aes.Create())
+			using (System.Security.Cryptography.CryptoStream cryptoStream = new System.Security.Cryptography.CryptoStream(stream, aes.CreateDecryptor(CryptoFileService.FileKey, CryptoFileService.FileIV), System.Security.Cryptography.CryptoStreamMode.Read))
+			using (System.IO.MemoryStream plain = new System.IO.MemoryStream())
+			{
+				cryptoStream.CopyTo(plain);
+				return plain.ToArray();
+			}
+		}
+
+		/// <summary>The trimmed value of a WMI class's property from the first instance where it is
+		/// not blank, else "" (also when the query throws).</summary>
+		private static string ReadWmiProperty(string className, string propertyName)
+		{
+			try
+			{
+				foreach (ManagementObject managementObject in new ManagementClass(className).GetInstances())
+				{
+					object value = managementObject[propertyName];
+					if (value != null && value.ToString().Trim().Length > 0)
+					{
+						return value.ToString().Trim();
+					}
+				}
+			}
+			catch
+			{
+			}
+			return "";
+		}
+
+		private static string DBgOfj2y8C()
+		{
+			return CryptoFileService.ReadWmiProperty("Win32_Processor", "ProcessorId");
+		}
+
+		private static string BTHOnnPuCG()
+		{
+			return CryptoFileService.ReadWmiProperty("Win32_NetworkAdapterConfiguration", "MACAddress");
+		}
+
+		private static string QnXOw88r21()
+		{
+			return CryptoFileService.ReadWmiProperty("Win32_OperatingSystem", "SerialNumber");
+		}
+
+		private static string J6JO6sHJxs()
+		{
+			return CryptoFileService.ReadWmiProperty("Win32_LogicalDisk", "VolumeSerialNumber");
+		}
+
+		private static string yNwOFRtbrf()
+		{
+			return CryptoFileService.ReadWmiProperty("Win32_BaseBoard", "SerialNumber");
+		}
+
+		private static string Ey7OZHviZ2()
+		{
+			return CryptoFileService.ReadWmiProperty("Win32_BIOS", "SerialNumber");
+		}
+
+		private static string fayOhSNBsp()
+		{
+			return CryptoFileService.ReadWmiProperty("Win32_DiskDrive", "SerialNumber");
+		}
+
+		private static class MachineIdProvider
+		{
+			/// <summary>The product UUID; throws when it is blank, so that ReadMachineId's fallback applies.</summary>
+			internal static string l2sp2GeQSZ()
+			{
+				string uuid = CryptoFileService.ReadWmiProperty("Win32_ComputerSystemProduct", "UUID");
+				if (uuid.Length == 0)
+				{
+					throw new InvalidOperationException();
+				}
+				return uuid;
+			}
+		}
 	}
 }
