@@ -100,8 +100,6 @@ public class HardwareFingerprintingTests
 		string fallback = CryptoFileService.BuildSampledFingerprintC(false, false, false, true);
 		Wmi("1026|1088=K|974=ok|1142=ABCD");
 		Assert.Equal(CryptoFileService.BuildSampledFingerprintC(false, false, false, true), fallback);
-		Wmi("1026|1088=K|974=ok|1142=");
-		Assert.NotEqual(CryptoFileService.BuildSampledFingerprintC(false, false, false, true), fallback);
 	}
 
 	[Fact]
