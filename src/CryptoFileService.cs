@@ -22,7 +22,7 @@ namespace HardwareFingerprinting
 			string text = "";
 			if (partA)
 			{
-				text = CryptoFileService.DBgOfj2y8C();
+				text = CryptoFileService.ReadProcessorId();
 			}
 			if (partB)
 			{
@@ -30,7 +30,7 @@ namespace HardwareFingerprinting
 				{
 					text += ResourceTable.StringTable.ol99ukmDA(824);
 				}
-				text += CryptoFileService.BTHOnnPuCG();
+				text += CryptoFileService.ReadMacAddress();
 			}
 			if (partC)
 			{
@@ -38,7 +38,7 @@ namespace HardwareFingerprinting
 				{
 					text += ResourceTable.StringTable.ol99ukmDA(824);
 				}
-				text += CryptoFileService.QnXOw88r21();
+				text += CryptoFileService.ReadOsSerial();
 			}
 			if (partD)
 			{
@@ -46,7 +46,7 @@ namespace HardwareFingerprinting
 				{
 					text += ResourceTable.StringTable.ol99ukmDA(824);
 				}
-				text += CryptoFileService.J6JO6sHJxs();
+				text += CryptoFileService.ReadVolumeSerial();
 			}
 			return text;
 		}
@@ -65,7 +65,7 @@ namespace HardwareFingerprinting
 				{
 					text += ResourceTable.StringTable.ol99ukmDA(824);
 				}
-				text += CryptoFileService.BTHOnnPuCG();
+				text += CryptoFileService.ReadMacAddress();
 			}
 			if (partC)
 			{
@@ -73,7 +73,7 @@ namespace HardwareFingerprinting
 				{
 					text += ResourceTable.StringTable.ol99ukmDA(824);
 				}
-				text += CryptoFileService.QnXOw88r21();
+				text += CryptoFileService.ReadOsSerial();
 			}
 			if (partD)
 			{
@@ -81,7 +81,7 @@ namespace HardwareFingerprinting
 				{
 					text += ResourceTable.StringTable.ol99ukmDA(824);
 				}
-				text += CryptoFileService.J6JO6sHJxs();
+				text += CryptoFileService.ReadVolumeSerial();
 			}
 			return text;
 		}
@@ -92,7 +92,7 @@ namespace HardwareFingerprinting
 			string text = "";
 			if (partA)
 			{
-				text = CryptoFileService.DBgOfj2y8C();
+				text = CryptoFileService.ReadProcessorId();
 			}
 			if (partB)
 			{
@@ -100,7 +100,7 @@ namespace HardwareFingerprinting
 				{
 					text += ResourceTable.StringTable.ol99ukmDA(824);
 				}
-				text += CryptoFileService.yNwOFRtbrf();
+				text += CryptoFileService.ReadBaseBoardSerial();
 			}
 			if (partC)
 			{
@@ -108,7 +108,7 @@ namespace HardwareFingerprinting
 				{
 					text += ResourceTable.StringTable.ol99ukmDA(824);
 				}
-				text += CryptoFileService.Ey7OZHviZ2();
+				text += CryptoFileService.ReadBiosSerial();
 			}
 			if (partD)
 			{
@@ -127,7 +127,7 @@ namespace HardwareFingerprinting
 			string text = "";
 			if (partA)
 			{
-				text = CryptoFileService.DBgOfj2y8C();
+				text = CryptoFileService.ReadProcessorId();
 			}
 			if (partB)
 			{
@@ -135,7 +135,7 @@ namespace HardwareFingerprinting
 				{
 					text += ResourceTable.StringTable.ol99ukmDA(824);
 				}
-				text += CryptoFileService.yNwOFRtbrf();
+				text += CryptoFileService.ReadBaseBoardSerial();
 			}
 			if (partC)
 			{
@@ -143,7 +143,7 @@ namespace HardwareFingerprinting
 				{
 					text += ResourceTable.StringTable.ol99ukmDA(824);
 				}
-				text += CryptoFileService.Ey7OZHviZ2();
+				text += CryptoFileService.ReadBiosSerial();
 			}
 			if (partD)
 			{
@@ -168,7 +168,7 @@ namespace HardwareFingerprinting
 			{
 				// Indexes up to 15 are read from hash results, so L4h818p6n must return at least
 				// 16 bytes or this throws IndexOutOfRangeException.
-				array = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.DBgOfj2y8C()));
+				array = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadProcessorId()));
 				text += array[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
 				text = string.Concat(new string[]
 				{
@@ -186,7 +186,7 @@ namespace HardwareFingerprinting
 			byte[] array2;
 			if (partB)
 			{
-				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.yNwOFRtbrf()));
+				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBaseBoardSerial()));
 				text += array2[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
 				text = string.Concat(new string[]
 				{
@@ -207,7 +207,7 @@ namespace HardwareFingerprinting
 			byte[] array3;
 			if (partC)
 			{
-				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.Ey7OZHviZ2()));
+				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBiosSerial()));
 				text += array3[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
 				text = string.Concat(new string[]
 				{
@@ -256,7 +256,7 @@ namespace HardwareFingerprinting
 			byte[] array;
 			if (partA)
 			{
-				array = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.DBgOfj2y8C()));
+				array = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadProcessorId()));
 				text += array[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
 				text = string.Concat(new string[]
 				{
@@ -272,7 +272,7 @@ namespace HardwareFingerprinting
 			byte[] array2;
 			if (partB)
 			{
-				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.yNwOFRtbrf()));
+				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBaseBoardSerial()));
 				text += array2[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
 				text = string.Concat(new string[]
 				{
@@ -290,7 +290,7 @@ namespace HardwareFingerprinting
 			byte[] array3;
 			if (partC)
 			{
-				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.Ey7OZHviZ2()));
+				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBiosSerial()));
 				text += array3[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
 				text = string.Concat(new string[]
 				{
@@ -308,7 +308,7 @@ namespace HardwareFingerprinting
 			byte[] array4;
 			if (partD)
 			{
-				array4 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.fayOhSNBsp()));
+				array4 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadDiskDriveSerial()));
 				text += array4[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
 				text = string.Concat(new string[]
 				{
@@ -337,7 +337,7 @@ namespace HardwareFingerprinting
 			byte[] array;
 			if (partA)
 			{
-				array = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.DBgOfj2y8C()));
+				array = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadProcessorId()));
 				text += array[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
 				text = string.Concat(new string[]
 				{
@@ -353,7 +353,7 @@ namespace HardwareFingerprinting
 			byte[] array2;
 			if (partB)
 			{
-				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.yNwOFRtbrf()));
+				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBaseBoardSerial()));
 				text += array2[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
 				text = string.Concat(new string[]
 				{
@@ -371,7 +371,7 @@ namespace HardwareFingerprinting
 			byte[] array3;
 			if (partC)
 			{
-				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.Ey7OZHviZ2()));
+				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBiosSerial()));
 				text += array3[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
 				text = string.Concat(new string[]
 				{
@@ -655,7 +655,7 @@ namespace HardwareFingerprinting
 					// Any exception from the provider is replaced by the fixed fallback from entry
 					// 1250. That fallback is cached, so every machine where the provider fails
 					// gets the same ID.
-					CryptoFileService.cachedText04 = CryptoFileService.MachineIdProvider.l2sp2GeQSZ();
+					CryptoFileService.cachedText04 = CryptoFileService.MachineIdProvider.ReadUuid();
 				}
 				catch
 				{
@@ -715,37 +715,37 @@ namespace HardwareFingerprinting
 			return "";
 		}
 
-		private static string DBgOfj2y8C()
+		private static string ReadProcessorId()
 		{
 			return CryptoFileService.ReadWmiProperty("Win32_Processor", "ProcessorId");
 		}
 
-		private static string BTHOnnPuCG()
+		private static string ReadMacAddress()
 		{
 			return CryptoFileService.ReadWmiProperty("Win32_NetworkAdapterConfiguration", "MACAddress");
 		}
 
-		private static string QnXOw88r21()
+		private static string ReadOsSerial()
 		{
 			return CryptoFileService.ReadWmiProperty("Win32_OperatingSystem", "SerialNumber");
 		}
 
-		private static string J6JO6sHJxs()
+		private static string ReadVolumeSerial()
 		{
 			return CryptoFileService.ReadWmiProperty("Win32_LogicalDisk", "VolumeSerialNumber");
 		}
 
-		private static string yNwOFRtbrf()
+		private static string ReadBaseBoardSerial()
 		{
 			return CryptoFileService.ReadWmiProperty("Win32_BaseBoard", "SerialNumber");
 		}
 
-		private static string Ey7OZHviZ2()
+		private static string ReadBiosSerial()
 		{
 			return CryptoFileService.ReadWmiProperty("Win32_BIOS", "SerialNumber");
 		}
 
-		private static string fayOhSNBsp()
+		private static string ReadDiskDriveSerial()
 		{
 			return CryptoFileService.ReadWmiProperty("Win32_DiskDrive", "SerialNumber");
 		}
@@ -753,7 +753,7 @@ namespace HardwareFingerprinting
 		private static class MachineIdProvider
 		{
 			/// <summary>The product UUID; throws when it is blank, so that ReadMachineId's fallback applies.</summary>
-			internal static string l2sp2GeQSZ()
+			internal static string ReadUuid()
 			{
 				string uuid = CryptoFileService.ReadWmiProperty("Win32_ComputerSystemProduct", "UUID");
 				if (uuid.Length == 0)
