@@ -416,9 +416,9 @@ namespace HardwareFingerprinting
 			// The flag is set before the query runs. A failed or empty read is therefore cached
 			// for the life of the process and never retried. A concurrent caller that passes this
 			// check early may get the cached field before it is assigned.
-			if (!CryptoFileService.cachedFlag01)
+			if (!CryptoFileService.primarySerialRead)
 			{
-				CryptoFileService.cachedFlag01 = true;
+				CryptoFileService.primarySerialRead = true;
 				try
 				{
 					string text = string.Empty;
@@ -473,34 +473,34 @@ namespace HardwareFingerprinting
 					{
 						text = "";
 					}
-					CryptoFileService.cachedText01 = text;
-					if (CryptoFileService.cachedText01.Length > 0)
+					CryptoFileService.primarySerial = text;
+					if (CryptoFileService.primarySerial.Length > 0)
 					{
-						string text3 = CryptoFileService.cachedText01;
+						string text3 = CryptoFileService.primarySerial;
 						char[] array = new char[1];
 						array[0] = '\\';
 						// Keeps only the segment after the last backslash. Example: "A\B\C"
 						// becomes "C". A value with no backslash is kept whole.
 						string[] array2 = text3.Split(array);
-						CryptoFileService.cachedText01 = array2[array2.Length - 1];
+						CryptoFileService.primarySerial = array2[array2.Length - 1];
 					}
 				}
 				catch
 				{
 					// Any failure of the query itself yields the empty string, and the empty
 					// string is cached.
-					CryptoFileService.cachedText01 = "";
+					CryptoFileService.primarySerial = "";
 				}
 			}
-			return CryptoFileService.cachedText01;
+			return CryptoFileService.primarySerial;
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static string ReadSecondarySerial()
 		{
-			if (!CryptoFileService.cachedFlag02)
+			if (!CryptoFileService.secondarySerialRead)
 			{
-				CryptoFileService.cachedFlag02 = true;
+				CryptoFileService.secondarySerialRead = true;
 				try
 				{
 					string text = string.Empty;
@@ -543,33 +543,33 @@ namespace HardwareFingerprinting
 					{
 						text = "";
 					}
-					CryptoFileService.cachedText02 = text;
-					if (CryptoFileService.cachedText02.Length > 0)
+					CryptoFileService.secondarySerial = text;
+					if (CryptoFileService.secondarySerial.Length > 0)
 					{
-						string text3 = CryptoFileService.cachedText02;
+						string text3 = CryptoFileService.secondarySerial;
 						char[] array = new char[1];
 						array[0] = '\\';
 						string[] array2 = text3.Split(array);
-						CryptoFileService.cachedText02 = array2[array2.Length - 1];
+						CryptoFileService.secondarySerial = array2[array2.Length - 1];
 					}
 				}
 				catch
 				{
-					CryptoFileService.cachedText02 = "";
+					CryptoFileService.secondarySerial = "";
 				}
 			}
-			return CryptoFileService.cachedText02;
+			return CryptoFileService.secondarySerial;
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static string ReadWmiSerial()
 		{
 			// Returns the cached result, including an empty one, without querying again.
-			if (CryptoFileService.cachedFlag03)
+			if (CryptoFileService.wmiSerialRead)
 			{
-				return CryptoFileService.cachedText03;
+				return CryptoFileService.wmiSerial;
 			}
-			CryptoFileService.cachedFlag03 = true;
+			CryptoFileService.wmiSerialRead = true;
 			try
 			{
 				ArrayList arrayList = new ArrayList();
@@ -596,8 +596,8 @@ namespace HardwareFingerprinting
 								// second query can be searched for it.
 								if (obj != null && !(obj.ToString().Trim() == string.Empty) && obj.ToString()[0] != Convert.ToChar(31))
 								{
-									CryptoFileService.cachedText03 = obj.ToString().Trim();
-									return CryptoFileService.cachedText03;
+									CryptoFileService.wmiSerial = obj.ToString().Trim();
+									return CryptoFileService.wmiSerial;
 								}
 							}
 							// Candidates are kept in discovery order, so the first matching
@@ -627,8 +627,8 @@ namespace HardwareFingerprinting
 								}
 								// Unlike the first pass, this value also has every occurrence of
 								// entry 244 removed.
-								CryptoFileService.cachedText03 = obj2.ToString().Trim().Replace(ResourceTable.StringTable.ol99ukmDA(244), "");
-								return CryptoFileService.cachedText03;
+								CryptoFileService.wmiSerial = obj2.ToString().Trim().Replace(ResourceTable.StringTable.ol99ukmDA(244), "");
+								return CryptoFileService.wmiSerial;
 							}
 						}
 					}
@@ -636,43 +636,43 @@ namespace HardwareFingerprinting
 			}
 			catch
 			{
-				CryptoFileService.cachedText03 = "";
+				CryptoFileService.wmiSerial = "";
 			}
 			// Reached when no candidate produced a value or the query threw. The empty result is
 			// cached and returned.
-			CryptoFileService.cachedText03 = "";
+			CryptoFileService.wmiSerial = "";
 			return "";
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static string ReadMachineId()
 		{
-			if (!CryptoFileService.cachedFlag04)
+			if (!CryptoFileService.machineIdRead)
 			{
-				CryptoFileService.cachedFlag04 = true;
+				CryptoFileService.machineIdRead = true;
 				try
 				{
 					// Any exception from the provider is replaced by the fixed fallback from entry
 					// 1250. That fallback is cached, so every machine where the provider fails
 					// gets the same ID.
-					CryptoFileService.cachedText04 = CryptoFileService.MachineIdProvider.ReadUuid();
+					CryptoFileService.machineId = CryptoFileService.MachineIdProvider.ReadUuid();
 				}
 				catch
 				{
-					CryptoFileService.cachedText04 = ResourceTable.StringTable.ol99ukmDA(1250);
+					CryptoFileService.machineId = ResourceTable.StringTable.ol99ukmDA(1250);
 				}
 			}
-			return CryptoFileService.cachedText04;
+			return CryptoFileService.machineId;
 		}
 
-		internal static bool cachedFlag01;
-		internal static bool cachedFlag02;
-		internal static bool cachedFlag03;
-		internal static bool cachedFlag04;
-		internal static string cachedText01;
-		internal static string cachedText02;
-		internal static string cachedText03;
-		internal static string cachedText04;
+		internal static bool primarySerialRead;
+		internal static bool secondarySerialRead;
+		internal static bool wmiSerialRead;
+		internal static bool machineIdRead;
+		internal static string primarySerial;
+		internal static string secondarySerial;
+		internal static string wmiSerial;
+		internal static string machineId;
 
 		// The AES key and IV of the files that the library reads.
 		internal static readonly byte[] FileKey = new byte[] { 0x3A, 0x91, 0x5C, 0x0E, 0xD7, 0x62, 0xB4, 0x28, 0x7F, 0xC1, 0x13, 0xE8, 0x46, 0x9D, 0x05, 0xAB };

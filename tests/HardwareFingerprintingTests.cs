@@ -16,8 +16,8 @@ public class HardwareFingerprintingTests
 		string file = Path.GetTempFileName();
 		File.WriteAllLines(file, lines);
 		Environment.SetEnvironmentVariable("WMI_DATA", file);
-		CryptoFileService.cachedFlag01 = CryptoFileService.cachedFlag02 = false;
-		CryptoFileService.cachedFlag03 = CryptoFileService.cachedFlag04 = false;
+		CryptoFileService.primarySerialRead = CryptoFileService.secondarySerialRead = false;
+		CryptoFileService.wmiSerialRead = CryptoFileService.machineIdRead = false;
 	}
 
 	private static byte[] Encrypt(string xml)
