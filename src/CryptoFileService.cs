@@ -28,7 +28,7 @@ namespace HardwareFingerprinting
 			{
 				if (text.Length > 0)
 				{
-					text += ResourceTable.StringTable.ol99ukmDA(824);
+					text += ResourceTable.StringTable.GetString(824);
 				}
 				text += CryptoFileService.ReadMacAddress();
 			}
@@ -36,7 +36,7 @@ namespace HardwareFingerprinting
 			{
 				if (text.Length > 0)
 				{
-					text += ResourceTable.StringTable.ol99ukmDA(824);
+					text += ResourceTable.StringTable.GetString(824);
 				}
 				text += CryptoFileService.ReadOsSerial();
 			}
@@ -44,7 +44,7 @@ namespace HardwareFingerprinting
 			{
 				if (text.Length > 0)
 				{
-					text += ResourceTable.StringTable.ol99ukmDA(824);
+					text += ResourceTable.StringTable.GetString(824);
 				}
 				text += CryptoFileService.ReadVolumeSerial();
 			}
@@ -63,7 +63,7 @@ namespace HardwareFingerprinting
 			{
 				if (text.Length > 0)
 				{
-					text += ResourceTable.StringTable.ol99ukmDA(824);
+					text += ResourceTable.StringTable.GetString(824);
 				}
 				text += CryptoFileService.ReadMacAddress();
 			}
@@ -71,7 +71,7 @@ namespace HardwareFingerprinting
 			{
 				if (text.Length > 0)
 				{
-					text += ResourceTable.StringTable.ol99ukmDA(824);
+					text += ResourceTable.StringTable.GetString(824);
 				}
 				text += CryptoFileService.ReadOsSerial();
 			}
@@ -79,7 +79,7 @@ namespace HardwareFingerprinting
 			{
 				if (text.Length > 0)
 				{
-					text += ResourceTable.StringTable.ol99ukmDA(824);
+					text += ResourceTable.StringTable.GetString(824);
 				}
 				text += CryptoFileService.ReadVolumeSerial();
 			}
@@ -98,7 +98,7 @@ namespace HardwareFingerprinting
 			{
 				if (text.Length > 0)
 				{
-					text += ResourceTable.StringTable.ol99ukmDA(824);
+					text += ResourceTable.StringTable.GetString(824);
 				}
 				text += CryptoFileService.ReadBaseBoardSerial();
 			}
@@ -106,7 +106,7 @@ namespace HardwareFingerprinting
 			{
 				if (text.Length > 0)
 				{
-					text += ResourceTable.StringTable.ol99ukmDA(824);
+					text += ResourceTable.StringTable.GetString(824);
 				}
 				text += CryptoFileService.ReadBiosSerial();
 			}
@@ -114,7 +114,7 @@ namespace HardwareFingerprinting
 			{
 				if (text.Length > 0)
 				{
-					text += ResourceTable.StringTable.ol99ukmDA(824);
+					text += ResourceTable.StringTable.GetString(824);
 				}
 				text += CryptoFileService.ReadMachineId();
 			}
@@ -133,7 +133,7 @@ namespace HardwareFingerprinting
 			{
 				if (text.Length > 0)
 				{
-					text += ResourceTable.StringTable.ol99ukmDA(824);
+					text += ResourceTable.StringTable.GetString(824);
 				}
 				text += CryptoFileService.ReadBaseBoardSerial();
 			}
@@ -141,7 +141,7 @@ namespace HardwareFingerprinting
 			{
 				if (text.Length > 0)
 				{
-					text += ResourceTable.StringTable.ol99ukmDA(824);
+					text += ResourceTable.StringTable.GetString(824);
 				}
 				text += CryptoFileService.ReadBiosSerial();
 			}
@@ -149,7 +149,7 @@ namespace HardwareFingerprinting
 			{
 				if (text.Length > 0)
 				{
-					text += ResourceTable.StringTable.ol99ukmDA(824);
+					text += ResourceTable.StringTable.GetString(824);
 				}
 				text += CryptoFileService.ReadPrimarySerial();
 			}
@@ -166,33 +166,33 @@ namespace HardwareFingerprinting
 			byte[] array;
 			if (partA)
 			{
-				// Indexes up to 15 are read from hash results, so L4h818p6n must return at least
+				// Indexes up to 15 are read from hash results, so ComputeHash must return at least
 				// 16 bytes or this throws IndexOutOfRangeException.
-				array = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadProcessorId()));
-				text += array[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				array = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadProcessorId()));
+				text += array[3].ToString(ResourceTable.StringTable.GetString(830));
 				text = string.Concat(new string[]
 				{
 					text,
-					array[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
-					ResourceTable.StringTable.ol99ukmDA(824)
+					array[11].ToString(ResourceTable.StringTable.GetString(830)),
+					ResourceTable.StringTable.GetString(824)
 				});
 			}
 			else
 			{
 				// A disabled first part seeds the text with entry 838, so the later hashes of the
 				// running text have a fixed starting input.
-				text = ResourceTable.StringTable.ol99ukmDA(838);
+				text = ResourceTable.StringTable.GetString(838);
 			}
 			byte[] array2;
 			if (partB)
 			{
-				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBaseBoardSerial()));
-				text += array2[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				array2 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBaseBoardSerial()));
+				text += array2[3].ToString(ResourceTable.StringTable.GetString(830));
 				text = string.Concat(new string[]
 				{
 					text,
-					array2[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
-					ResourceTable.StringTable.ol99ukmDA(824)
+					array2[11].ToString(ResourceTable.StringTable.GetString(830)),
+					ResourceTable.StringTable.GetString(824)
 				});
 			}
 			else
@@ -200,51 +200,51 @@ namespace HardwareFingerprinting
 				// This hashes the accumulated text, so the bytes here depend on every earlier
 				// step. Reordering the steps or changing the byte indexes (15/7, 2/14, 1/9)
 				// changes every code this method produces.
-				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array2[15].ToString(ResourceTable.StringTable.ol99ukmDA(830));
-				text = text + array2[7].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+				array2 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array2[15].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + array2[7].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			byte[] array3;
 			if (partC)
 			{
-				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBiosSerial()));
-				text += array3[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				array3 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBiosSerial()));
+				text += array3[3].ToString(ResourceTable.StringTable.GetString(830));
 				text = string.Concat(new string[]
 				{
 					text,
-					array3[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
-					ResourceTable.StringTable.ol99ukmDA(824)
+					array3[11].ToString(ResourceTable.StringTable.GetString(830)),
+					ResourceTable.StringTable.GetString(824)
 				});
 			}
 			else
 			{
-				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array3[2].ToString(ResourceTable.StringTable.ol99ukmDA(830));
-				text = text + array3[14].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+				array3 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array3[2].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + array3[14].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			byte[] array4;
 			if (partD)
 			{
-				array4 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadSecondarySerial()));
-				text += array4[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				array4 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadSecondarySerial()));
+				text += array4[3].ToString(ResourceTable.StringTable.GetString(830));
 				text = string.Concat(new string[]
 				{
 					text,
-					array4[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
-					ResourceTable.StringTable.ol99ukmDA(824)
+					array4[11].ToString(ResourceTable.StringTable.GetString(830)),
+					ResourceTable.StringTable.GetString(824)
 				});
 			}
 			else
 			{
-				array4 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array4[1].ToString(ResourceTable.StringTable.ol99ukmDA(830));
-				text = text + array4[9].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+				array4 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array4[1].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + array4[9].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			// The final two bytes act as a check over the whole assembled string, including the
 			// separators.
-			byte[] array5 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
-			text += array5[1].ToString(ResourceTable.StringTable.ol99ukmDA(830));
-			text += array5[9].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+			byte[] array5 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+			text += array5[1].ToString(ResourceTable.StringTable.GetString(830));
+			text += array5[9].ToString(ResourceTable.StringTable.GetString(830));
 			return text;
 		}
 
@@ -256,76 +256,76 @@ namespace HardwareFingerprinting
 			byte[] array;
 			if (partA)
 			{
-				array = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadProcessorId()));
-				text += array[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				array = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadProcessorId()));
+				text += array[3].ToString(ResourceTable.StringTable.GetString(830));
 				text = string.Concat(new string[]
 				{
 					text,
-					array[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
-					ResourceTable.StringTable.ol99ukmDA(824)
+					array[11].ToString(ResourceTable.StringTable.GetString(830)),
+					ResourceTable.StringTable.GetString(824)
 				});
 			}
 			else
 			{
-				text = ResourceTable.StringTable.ol99ukmDA(838);
+				text = ResourceTable.StringTable.GetString(838);
 			}
 			byte[] array2;
 			if (partB)
 			{
-				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBaseBoardSerial()));
-				text += array2[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				array2 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBaseBoardSerial()));
+				text += array2[3].ToString(ResourceTable.StringTable.GetString(830));
 				text = string.Concat(new string[]
 				{
 					text,
-					array2[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
-					ResourceTable.StringTable.ol99ukmDA(824)
+					array2[11].ToString(ResourceTable.StringTable.GetString(830)),
+					ResourceTable.StringTable.GetString(824)
 				});
 			}
 			else
 			{
-				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array2[15].ToString(ResourceTable.StringTable.ol99ukmDA(830));
-				text = text + array2[7].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+				array2 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array2[15].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + array2[7].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			byte[] array3;
 			if (partC)
 			{
-				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBiosSerial()));
-				text += array3[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				array3 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBiosSerial()));
+				text += array3[3].ToString(ResourceTable.StringTable.GetString(830));
 				text = string.Concat(new string[]
 				{
 					text,
-					array3[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
-					ResourceTable.StringTable.ol99ukmDA(824)
+					array3[11].ToString(ResourceTable.StringTable.GetString(830)),
+					ResourceTable.StringTable.GetString(824)
 				});
 			}
 			else
 			{
-				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array3[2].ToString(ResourceTable.StringTable.ol99ukmDA(830));
-				text = text + array3[14].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+				array3 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array3[2].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + array3[14].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			byte[] array4;
 			if (partD)
 			{
-				array4 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadDiskDriveSerial()));
-				text += array4[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				array4 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadDiskDriveSerial()));
+				text += array4[3].ToString(ResourceTable.StringTable.GetString(830));
 				text = string.Concat(new string[]
 				{
 					text,
-					array4[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
-					ResourceTable.StringTable.ol99ukmDA(824)
+					array4[11].ToString(ResourceTable.StringTable.GetString(830)),
+					ResourceTable.StringTable.GetString(824)
 				});
 			}
 			else
 			{
-				array4 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array4[1].ToString(ResourceTable.StringTable.ol99ukmDA(830));
-				text = text + array4[9].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+				array4 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array4[1].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + array4[9].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
-			byte[] array5 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
-			text += array5[1].ToString(ResourceTable.StringTable.ol99ukmDA(830));
-			text += array5[9].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+			byte[] array5 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+			text += array5[1].ToString(ResourceTable.StringTable.GetString(830));
+			text += array5[9].ToString(ResourceTable.StringTable.GetString(830));
 			return text;
 		}
 
@@ -337,76 +337,76 @@ namespace HardwareFingerprinting
 			byte[] array;
 			if (partA)
 			{
-				array = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadProcessorId()));
-				text += array[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				array = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadProcessorId()));
+				text += array[3].ToString(ResourceTable.StringTable.GetString(830));
 				text = string.Concat(new string[]
 				{
 					text,
-					array[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
-					ResourceTable.StringTable.ol99ukmDA(824)
+					array[11].ToString(ResourceTable.StringTable.GetString(830)),
+					ResourceTable.StringTable.GetString(824)
 				});
 			}
 			else
 			{
-				text = ResourceTable.StringTable.ol99ukmDA(838);
+				text = ResourceTable.StringTable.GetString(838);
 			}
 			byte[] array2;
 			if (partB)
 			{
-				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBaseBoardSerial()));
-				text += array2[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				array2 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBaseBoardSerial()));
+				text += array2[3].ToString(ResourceTable.StringTable.GetString(830));
 				text = string.Concat(new string[]
 				{
 					text,
-					array2[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
-					ResourceTable.StringTable.ol99ukmDA(824)
+					array2[11].ToString(ResourceTable.StringTable.GetString(830)),
+					ResourceTable.StringTable.GetString(824)
 				});
 			}
 			else
 			{
-				array2 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array2[15].ToString(ResourceTable.StringTable.ol99ukmDA(830));
-				text = text + array2[7].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+				array2 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array2[15].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + array2[7].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			byte[] array3;
 			if (partC)
 			{
-				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBiosSerial()));
-				text += array3[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				array3 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBiosSerial()));
+				text += array3[3].ToString(ResourceTable.StringTable.GetString(830));
 				text = string.Concat(new string[]
 				{
 					text,
-					array3[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
-					ResourceTable.StringTable.ol99ukmDA(824)
+					array3[11].ToString(ResourceTable.StringTable.GetString(830)),
+					ResourceTable.StringTable.GetString(824)
 				});
 			}
 			else
 			{
-				array3 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array3[2].ToString(ResourceTable.StringTable.ol99ukmDA(830));
-				text = text + array3[14].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+				array3 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array3[2].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + array3[14].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			byte[] array4;
 			if (partD)
 			{
-				array4 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadWmiSerial()));
-				text += array4[3].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+				array4 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadWmiSerial()));
+				text += array4[3].ToString(ResourceTable.StringTable.GetString(830));
 				text = string.Concat(new string[]
 				{
 					text,
-					array4[11].ToString(ResourceTable.StringTable.ol99ukmDA(830)),
-					ResourceTable.StringTable.ol99ukmDA(824)
+					array4[11].ToString(ResourceTable.StringTable.GetString(830)),
+					ResourceTable.StringTable.GetString(824)
 				});
 			}
 			else
 			{
-				array4 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array4[1].ToString(ResourceTable.StringTable.ol99ukmDA(830));
-				text = text + array4[9].ToString(ResourceTable.StringTable.ol99ukmDA(830)) + ResourceTable.StringTable.ol99ukmDA(824);
+				array4 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += array4[1].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + array4[9].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
-			byte[] array5 = ResourceTable.StringTable.L4h818p6n(System.Text.Encoding.Unicode.GetBytes(text));
-			text += array5[1].ToString(ResourceTable.StringTable.ol99ukmDA(830));
-			text += array5[9].ToString(ResourceTable.StringTable.ol99ukmDA(830));
+			byte[] array5 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+			text += array5[1].ToString(ResourceTable.StringTable.GetString(830));
+			text += array5[9].ToString(ResourceTable.StringTable.GetString(830));
 			return text;
 		}
 
@@ -422,7 +422,7 @@ namespace HardwareFingerprinting
 				try
 				{
 					string text = string.Empty;
-					ManagementClass managementClass = new ManagementClass(ResourceTable.StringTable.ol99ukmDA(852));
+					ManagementClass managementClass = new ManagementClass(ResourceTable.StringTable.GetString(852));
 					ManagementObjectCollection instances = managementClass.GetInstances();
 					foreach (ManagementObject managementObject in instances)
 					{
@@ -431,27 +431,27 @@ namespace HardwareFingerprinting
 							// Only the first instance with a usable value is kept. Once text is
 							// non-empty this condition skips every remaining instance until the
 							// loop breaks.
-							if (text == string.Empty && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(886)] != null && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(886)].Value != null)
+							if (text == string.Empty && managementObject.Properties[ResourceTable.StringTable.GetString(886)] != null && managementObject.Properties[ResourceTable.StringTable.GetString(886)].Value != null)
 							{
-								text = managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(886)].Value.ToString();
+								text = managementObject.Properties[ResourceTable.StringTable.GetString(886)].Value.ToString();
 								// Values containing entry 912, or whose property 930 upper-cased
 								// contains 952, or whose property 974 equals 1004 or 1014, are
 								// discarded. The loop then moves on to the next instance.
-								if (text.Length > 0 && text.IndexOf(ResourceTable.StringTable.ol99ukmDA(912)) >= 0)
+								if (text.Length > 0 && text.IndexOf(ResourceTable.StringTable.GetString(912)) >= 0)
 								{
 									text = "";
 								}
-								if (managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(930)] != null && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(930)].Value != null && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(930)].Value.ToString().ToUpper().IndexOf(ResourceTable.StringTable.ol99ukmDA(952)) >= 0)
+								if (managementObject.Properties[ResourceTable.StringTable.GetString(930)] != null && managementObject.Properties[ResourceTable.StringTable.GetString(930)].Value != null && managementObject.Properties[ResourceTable.StringTable.GetString(930)].Value.ToString().ToUpper().IndexOf(ResourceTable.StringTable.GetString(952)) >= 0)
 								{
 									text = "";
 								}
-								if (managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)] != null && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)].Value != null)
+								if (managementObject.Properties[ResourceTable.StringTable.GetString(974)] != null && managementObject.Properties[ResourceTable.StringTable.GetString(974)].Value != null)
 								{
-									if (managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)].Value.ToString() == ResourceTable.StringTable.ol99ukmDA(1004))
+									if (managementObject.Properties[ResourceTable.StringTable.GetString(974)].Value.ToString() == ResourceTable.StringTable.GetString(1004))
 									{
 										text = "";
 									}
-									if (managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)].Value.ToString() == ResourceTable.StringTable.ol99ukmDA(1014))
+									if (managementObject.Properties[ResourceTable.StringTable.GetString(974)].Value.ToString() == ResourceTable.StringTable.GetString(1014))
 									{
 										text = "";
 									}
@@ -504,26 +504,26 @@ namespace HardwareFingerprinting
 				try
 				{
 					string text = string.Empty;
-					ManagementClass managementClass = new ManagementClass(ResourceTable.StringTable.ol99ukmDA(852));
+					ManagementClass managementClass = new ManagementClass(ResourceTable.StringTable.GetString(852));
 					ManagementObjectCollection instances = managementClass.GetInstances();
 					foreach (ManagementObject managementObject in instances)
 					{
 						try
 						{
-							if (text == string.Empty && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(886)] != null && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(886)].Value != null)
+							if (text == string.Empty && managementObject.Properties[ResourceTable.StringTable.GetString(886)] != null && managementObject.Properties[ResourceTable.StringTable.GetString(886)].Value != null)
 							{
-								text = managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(886)].Value.ToString();
-								if (text.Length > 0 && text.IndexOf(ResourceTable.StringTable.ol99ukmDA(912)) >= 0)
+								text = managementObject.Properties[ResourceTable.StringTable.GetString(886)].Value.ToString();
+								if (text.Length > 0 && text.IndexOf(ResourceTable.StringTable.GetString(912)) >= 0)
 								{
 									text = "";
 								}
-								if (managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)] != null && managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)].Value != null)
+								if (managementObject.Properties[ResourceTable.StringTable.GetString(974)] != null && managementObject.Properties[ResourceTable.StringTable.GetString(974)].Value != null)
 								{
-									if (managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)].Value.ToString() == ResourceTable.StringTable.ol99ukmDA(1004))
+									if (managementObject.Properties[ResourceTable.StringTable.GetString(974)].Value.ToString() == ResourceTable.StringTable.GetString(1004))
 									{
 										text = "";
 									}
-									if (managementObject.Properties[ResourceTable.StringTable.ol99ukmDA(974)].Value.ToString() == ResourceTable.StringTable.ol99ukmDA(1014))
+									if (managementObject.Properties[ResourceTable.StringTable.GetString(974)].Value.ToString() == ResourceTable.StringTable.GetString(1014))
 									{
 										text = "";
 									}
@@ -573,24 +573,24 @@ namespace HardwareFingerprinting
 			try
 			{
 				ArrayList arrayList = new ArrayList();
-				ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(ResourceTable.StringTable.ol99ukmDA(1026));
+				ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(ResourceTable.StringTable.GetString(1026));
 				foreach (ManagementObject managementObject in managementObjectSearcher.Get())
 				{
 					// Skips instances without property 1088, and instances whose property 974
 					// equals entry 1004 or 1014. Instances whose property 930 equals 1108 are also
 					// dropped.
-					if (managementObject[ResourceTable.StringTable.ol99ukmDA(1088)] != null && managementObject[ResourceTable.StringTable.ol99ukmDA(974)] != null && managementObject[ResourceTable.StringTable.ol99ukmDA(974)].ToString() != ResourceTable.StringTable.ol99ukmDA(1004) && managementObject[ResourceTable.StringTable.ol99ukmDA(974)].ToString() != ResourceTable.StringTable.ol99ukmDA(1014))
+					if (managementObject[ResourceTable.StringTable.GetString(1088)] != null && managementObject[ResourceTable.StringTable.GetString(974)] != null && managementObject[ResourceTable.StringTable.GetString(974)].ToString() != ResourceTable.StringTable.GetString(1004) && managementObject[ResourceTable.StringTable.GetString(974)].ToString() != ResourceTable.StringTable.GetString(1014))
 					{
 						bool flag = true;
-						if (managementObject[ResourceTable.StringTable.ol99ukmDA(930)] != null && managementObject[ResourceTable.StringTable.ol99ukmDA(930)].ToString() == ResourceTable.StringTable.ol99ukmDA(1108))
+						if (managementObject[ResourceTable.StringTable.GetString(930)] != null && managementObject[ResourceTable.StringTable.GetString(930)].ToString() == ResourceTable.StringTable.GetString(1108))
 						{
 							flag = false;
 						}
 						if (flag)
 						{
-							if (managementObject[ResourceTable.StringTable.ol99ukmDA(1142)] != null)
+							if (managementObject[ResourceTable.StringTable.GetString(1142)] != null)
 							{
-								object obj = managementObject[ResourceTable.StringTable.ol99ukmDA(1142)];
+								object obj = managementObject[ResourceTable.StringTable.GetString(1142)];
 								// A value that is blank or starts with char 31 is treated as
 								// unusable. In that case the instance's 1088 key is kept so the
 								// second query can be searched for it.
@@ -602,11 +602,11 @@ namespace HardwareFingerprinting
 							}
 							// Candidates are kept in discovery order, so the first matching
 							// candidate in this order wins in the second pass.
-							arrayList.Add(managementObject[ResourceTable.StringTable.ol99ukmDA(1088)].ToString());
+							arrayList.Add(managementObject[ResourceTable.StringTable.GetString(1088)].ToString());
 						}
 					}
 				}
-				managementObjectSearcher = new ManagementObjectSearcher(ResourceTable.StringTable.ol99ukmDA(1170));
+				managementObjectSearcher = new ManagementObjectSearcher(ResourceTable.StringTable.GetString(1170));
 				ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
 				// For each candidate key, scans the second query for a row whose property 1240
 				// matches it. An unusable value there ends the scan for that key only, and the
@@ -615,19 +615,19 @@ namespace HardwareFingerprinting
 				{
 					foreach (ManagementObject managementObject2 in managementObjectCollection)
 					{
-						if (managementObject2[ResourceTable.StringTable.ol99ukmDA(1240)] != null)
+						if (managementObject2[ResourceTable.StringTable.GetString(1240)] != null)
 						{
-							string text2 = managementObject2[ResourceTable.StringTable.ol99ukmDA(1240)].ToString();
-							if (text2 == text && managementObject2[ResourceTable.StringTable.ol99ukmDA(1142)] != null)
+							string text2 = managementObject2[ResourceTable.StringTable.GetString(1240)].ToString();
+							if (text2 == text && managementObject2[ResourceTable.StringTable.GetString(1142)] != null)
 							{
-								object obj2 = managementObject2[ResourceTable.StringTable.ol99ukmDA(1142)];
+								object obj2 = managementObject2[ResourceTable.StringTable.GetString(1142)];
 								if (obj2 == null || obj2.ToString() == string.Empty || obj2.ToString()[0] == Convert.ToChar(31))
 								{
 									break;
 								}
 								// Unlike the first pass, this value also has every occurrence of
 								// entry 244 removed.
-								CryptoFileService.wmiSerial = obj2.ToString().Trim().Replace(ResourceTable.StringTable.ol99ukmDA(244), "");
+								CryptoFileService.wmiSerial = obj2.ToString().Trim().Replace(ResourceTable.StringTable.GetString(244), "");
 								return CryptoFileService.wmiSerial;
 							}
 						}
@@ -659,7 +659,7 @@ namespace HardwareFingerprinting
 				}
 				catch
 				{
-					CryptoFileService.machineId = ResourceTable.StringTable.ol99ukmDA(1250);
+					CryptoFileService.machineId = ResourceTable.StringTable.GetString(1250);
 				}
 			}
 			return CryptoFileService.machineId;

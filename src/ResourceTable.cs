@@ -1,6 +1,6 @@
 // Stand-in for the program's hidden string table: its entries are hidden and are not decoded here.
-// GetString returns the entry's number as text (824 gives "824"), and ol99ukmDA calls GetString.
-// L4h818p6n is not hidden: it is the MD5 hash of its input.
+// GetString returns the entry's number as text (824 gives "824").
+// ComputeHash is not hidden: it is the MD5 hash of its input.
 using System.Security.Cryptography;
 
 namespace HardwareFingerprinting
@@ -14,12 +14,7 @@ namespace HardwareFingerprinting
 				return entry.ToString();
 			}
 
-			internal static string ol99ukmDA(int entry)
-			{
-				return GetString(entry);
-			}
-
-			internal static byte[] L4h818p6n(byte[] data)
+			internal static byte[] ComputeHash(byte[] data)
 			{
 				using (MD5 md5 = MD5.Create())
 				{
