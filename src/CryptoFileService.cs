@@ -163,19 +163,14 @@ namespace HardwareFingerprinting
 			// This is a static setting, so it affects every RSACryptoServiceProvider in the
 			// process, not only this call.
 			System.Security.Cryptography.RSACryptoServiceProvider.UseMachineKeyStore = true;
-			byte[] array;
+			byte[] hashA;
 			if (partA)
 			{
 				// Indexes up to 15 are read from hash results, so ComputeHash must return at least
 				// 16 bytes or this throws IndexOutOfRangeException.
-				array = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadProcessorId()));
-				text += array[3].ToString(ResourceTable.StringTable.GetString(830));
-				text = string.Concat(new string[]
-				{
-					text,
-					array[11].ToString(ResourceTable.StringTable.GetString(830)),
-					ResourceTable.StringTable.GetString(824)
-				});
+				hashA = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadProcessorId()));
+				text += hashA[3].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashA[11].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			else
 			{
@@ -183,68 +178,53 @@ namespace HardwareFingerprinting
 				// running text have a fixed starting input.
 				text = ResourceTable.StringTable.GetString(838);
 			}
-			byte[] array2;
+			byte[] hashB;
 			if (partB)
 			{
-				array2 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBaseBoardSerial()));
-				text += array2[3].ToString(ResourceTable.StringTable.GetString(830));
-				text = string.Concat(new string[]
-				{
-					text,
-					array2[11].ToString(ResourceTable.StringTable.GetString(830)),
-					ResourceTable.StringTable.GetString(824)
-				});
+				hashB = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBaseBoardSerial()));
+				text += hashB[3].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashB[11].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			else
 			{
 				// This hashes the accumulated text, so the bytes here depend on every earlier
 				// step. Reordering the steps or changing the byte indexes (15/7, 2/14, 1/9)
 				// changes every code this method produces.
-				array2 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array2[15].ToString(ResourceTable.StringTable.GetString(830));
-				text = text + array2[7].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
+				hashB = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += hashB[15].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashB[7].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
-			byte[] array3;
+			byte[] hashC;
 			if (partC)
 			{
-				array3 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBiosSerial()));
-				text += array3[3].ToString(ResourceTable.StringTable.GetString(830));
-				text = string.Concat(new string[]
-				{
-					text,
-					array3[11].ToString(ResourceTable.StringTable.GetString(830)),
-					ResourceTable.StringTable.GetString(824)
-				});
+				hashC = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBiosSerial()));
+				text += hashC[3].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashC[11].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			else
 			{
-				array3 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array3[2].ToString(ResourceTable.StringTable.GetString(830));
-				text = text + array3[14].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
+				hashC = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += hashC[2].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashC[14].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
-			byte[] array4;
+			byte[] hashD;
 			if (partD)
 			{
-				array4 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadSecondarySerial()));
-				text += array4[3].ToString(ResourceTable.StringTable.GetString(830));
-				text = string.Concat(new string[]
-				{
-					text,
-					array4[11].ToString(ResourceTable.StringTable.GetString(830)),
-					ResourceTable.StringTable.GetString(824)
-				});
+				hashD = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadSecondarySerial()));
+				text += hashD[3].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashD[11].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			else
 			{
-				array4 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array4[1].ToString(ResourceTable.StringTable.GetString(830));
-				text = text + array4[9].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
+				hashD = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += hashD[1].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashD[9].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			// The final two bytes act as a check over the whole assembled string, including the
 			// separators.
-			byte[] array5 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
-			text += array5[1].ToString(ResourceTable.StringTable.GetString(830));
-			text += array5[9].ToString(ResourceTable.StringTable.GetString(830));
+			byte[] checkHash = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+			text += checkHash[1].ToString(ResourceTable.StringTable.GetString(830));
+			text += checkHash[9].ToString(ResourceTable.StringTable.GetString(830));
 			return text;
 		}
 
@@ -253,79 +233,59 @@ namespace HardwareFingerprinting
 		{
 			string text = "";
 			System.Security.Cryptography.RSACryptoServiceProvider.UseMachineKeyStore = true;
-			byte[] array;
+			byte[] hashA;
 			if (partA)
 			{
-				array = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadProcessorId()));
-				text += array[3].ToString(ResourceTable.StringTable.GetString(830));
-				text = string.Concat(new string[]
-				{
-					text,
-					array[11].ToString(ResourceTable.StringTable.GetString(830)),
-					ResourceTable.StringTable.GetString(824)
-				});
+				hashA = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadProcessorId()));
+				text += hashA[3].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashA[11].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			else
 			{
 				text = ResourceTable.StringTable.GetString(838);
 			}
-			byte[] array2;
+			byte[] hashB;
 			if (partB)
 			{
-				array2 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBaseBoardSerial()));
-				text += array2[3].ToString(ResourceTable.StringTable.GetString(830));
-				text = string.Concat(new string[]
-				{
-					text,
-					array2[11].ToString(ResourceTable.StringTable.GetString(830)),
-					ResourceTable.StringTable.GetString(824)
-				});
+				hashB = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBaseBoardSerial()));
+				text += hashB[3].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashB[11].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			else
 			{
-				array2 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array2[15].ToString(ResourceTable.StringTable.GetString(830));
-				text = text + array2[7].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
+				hashB = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += hashB[15].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashB[7].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
-			byte[] array3;
+			byte[] hashC;
 			if (partC)
 			{
-				array3 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBiosSerial()));
-				text += array3[3].ToString(ResourceTable.StringTable.GetString(830));
-				text = string.Concat(new string[]
-				{
-					text,
-					array3[11].ToString(ResourceTable.StringTable.GetString(830)),
-					ResourceTable.StringTable.GetString(824)
-				});
+				hashC = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBiosSerial()));
+				text += hashC[3].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashC[11].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			else
 			{
-				array3 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array3[2].ToString(ResourceTable.StringTable.GetString(830));
-				text = text + array3[14].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
+				hashC = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += hashC[2].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashC[14].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
-			byte[] array4;
+			byte[] hashD;
 			if (partD)
 			{
-				array4 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadDiskDriveSerial()));
-				text += array4[3].ToString(ResourceTable.StringTable.GetString(830));
-				text = string.Concat(new string[]
-				{
-					text,
-					array4[11].ToString(ResourceTable.StringTable.GetString(830)),
-					ResourceTable.StringTable.GetString(824)
-				});
+				hashD = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadDiskDriveSerial()));
+				text += hashD[3].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashD[11].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			else
 			{
-				array4 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array4[1].ToString(ResourceTable.StringTable.GetString(830));
-				text = text + array4[9].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
+				hashD = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += hashD[1].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashD[9].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
-			byte[] array5 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
-			text += array5[1].ToString(ResourceTable.StringTable.GetString(830));
-			text += array5[9].ToString(ResourceTable.StringTable.GetString(830));
+			byte[] checkHash = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+			text += checkHash[1].ToString(ResourceTable.StringTable.GetString(830));
+			text += checkHash[9].ToString(ResourceTable.StringTable.GetString(830));
 			return text;
 		}
 
@@ -334,79 +294,59 @@ namespace HardwareFingerprinting
 		{
 			string text = "";
 			System.Security.Cryptography.RSACryptoServiceProvider.UseMachineKeyStore = true;
-			byte[] array;
+			byte[] hashA;
 			if (partA)
 			{
-				array = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadProcessorId()));
-				text += array[3].ToString(ResourceTable.StringTable.GetString(830));
-				text = string.Concat(new string[]
-				{
-					text,
-					array[11].ToString(ResourceTable.StringTable.GetString(830)),
-					ResourceTable.StringTable.GetString(824)
-				});
+				hashA = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadProcessorId()));
+				text += hashA[3].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashA[11].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			else
 			{
 				text = ResourceTable.StringTable.GetString(838);
 			}
-			byte[] array2;
+			byte[] hashB;
 			if (partB)
 			{
-				array2 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBaseBoardSerial()));
-				text += array2[3].ToString(ResourceTable.StringTable.GetString(830));
-				text = string.Concat(new string[]
-				{
-					text,
-					array2[11].ToString(ResourceTable.StringTable.GetString(830)),
-					ResourceTable.StringTable.GetString(824)
-				});
+				hashB = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBaseBoardSerial()));
+				text += hashB[3].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashB[11].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			else
 			{
-				array2 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array2[15].ToString(ResourceTable.StringTable.GetString(830));
-				text = text + array2[7].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
+				hashB = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += hashB[15].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashB[7].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
-			byte[] array3;
+			byte[] hashC;
 			if (partC)
 			{
-				array3 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBiosSerial()));
-				text += array3[3].ToString(ResourceTable.StringTable.GetString(830));
-				text = string.Concat(new string[]
-				{
-					text,
-					array3[11].ToString(ResourceTable.StringTable.GetString(830)),
-					ResourceTable.StringTable.GetString(824)
-				});
+				hashC = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadBiosSerial()));
+				text += hashC[3].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashC[11].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			else
 			{
-				array3 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array3[2].ToString(ResourceTable.StringTable.GetString(830));
-				text = text + array3[14].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
+				hashC = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += hashC[2].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashC[14].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
-			byte[] array4;
+			byte[] hashD;
 			if (partD)
 			{
-				array4 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadWmiSerial()));
-				text += array4[3].ToString(ResourceTable.StringTable.GetString(830));
-				text = string.Concat(new string[]
-				{
-					text,
-					array4[11].ToString(ResourceTable.StringTable.GetString(830)),
-					ResourceTable.StringTable.GetString(824)
-				});
+				hashD = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(CryptoFileService.ReadWmiSerial()));
+				text += hashD[3].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashD[11].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
 			else
 			{
-				array4 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
-				text += array4[1].ToString(ResourceTable.StringTable.GetString(830));
-				text = text + array4[9].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
+				hashD = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+				text += hashD[1].ToString(ResourceTable.StringTable.GetString(830));
+				text = text + hashD[9].ToString(ResourceTable.StringTable.GetString(830)) + ResourceTable.StringTable.GetString(824);
 			}
-			byte[] array5 = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
-			text += array5[1].ToString(ResourceTable.StringTable.GetString(830));
-			text += array5[9].ToString(ResourceTable.StringTable.GetString(830));
+			byte[] checkHash = ResourceTable.StringTable.ComputeHash(System.Text.Encoding.Unicode.GetBytes(text));
+			text += checkHash[1].ToString(ResourceTable.StringTable.GetString(830));
+			text += checkHash[9].ToString(ResourceTable.StringTable.GetString(830));
 			return text;
 		}
 
@@ -469,20 +409,13 @@ namespace HardwareFingerprinting
 						{
 						}
 					}
-					if (text == string.Empty)
-					{
-						text = "";
-					}
 					CryptoFileService.primarySerial = text;
 					if (CryptoFileService.primarySerial.Length > 0)
 					{
-						string text3 = CryptoFileService.primarySerial;
-						char[] array = new char[1];
-						array[0] = '\\';
 						// Keeps only the segment after the last backslash. Example: "A\B\C"
 						// becomes "C". A value with no backslash is kept whole.
-						string[] array2 = text3.Split(array);
-						CryptoFileService.primarySerial = array2[array2.Length - 1];
+						string[] segments = CryptoFileService.primarySerial.Split('\\');
+						CryptoFileService.primarySerial = segments[segments.Length - 1];
 					}
 				}
 				catch
@@ -539,18 +472,11 @@ namespace HardwareFingerprinting
 						{
 						}
 					}
-					if (text == string.Empty)
-					{
-						text = "";
-					}
 					CryptoFileService.secondarySerial = text;
 					if (CryptoFileService.secondarySerial.Length > 0)
 					{
-						string text3 = CryptoFileService.secondarySerial;
-						char[] array = new char[1];
-						array[0] = '\\';
-						string[] array2 = text3.Split(array);
-						CryptoFileService.secondarySerial = array2[array2.Length - 1];
+						string[] segments = CryptoFileService.secondarySerial.Split('\\');
+						CryptoFileService.secondarySerial = segments[segments.Length - 1];
 					}
 				}
 				catch
@@ -572,7 +498,7 @@ namespace HardwareFingerprinting
 			CryptoFileService.wmiSerialRead = true;
 			try
 			{
-				ArrayList arrayList = new ArrayList();
+				ArrayList candidates = new ArrayList();
 				ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(ResourceTable.StringTable.GetString(1026));
 				foreach (ManagementObject managementObject in managementObjectSearcher.Get())
 				{
@@ -581,28 +507,28 @@ namespace HardwareFingerprinting
 					// dropped.
 					if (managementObject[ResourceTable.StringTable.GetString(1088)] != null && managementObject[ResourceTable.StringTable.GetString(974)] != null && managementObject[ResourceTable.StringTable.GetString(974)].ToString() != ResourceTable.StringTable.GetString(1004) && managementObject[ResourceTable.StringTable.GetString(974)].ToString() != ResourceTable.StringTable.GetString(1014))
 					{
-						bool flag = true;
+						bool usable = true;
 						if (managementObject[ResourceTable.StringTable.GetString(930)] != null && managementObject[ResourceTable.StringTable.GetString(930)].ToString() == ResourceTable.StringTable.GetString(1108))
 						{
-							flag = false;
+							usable = false;
 						}
-						if (flag)
+						if (usable)
 						{
 							if (managementObject[ResourceTable.StringTable.GetString(1142)] != null)
 							{
-								object obj = managementObject[ResourceTable.StringTable.GetString(1142)];
+								object serial = managementObject[ResourceTable.StringTable.GetString(1142)];
 								// A value that is blank or starts with char 31 is treated as
 								// unusable. In that case the instance's 1088 key is kept so the
 								// second query can be searched for it.
-								if (obj != null && !(obj.ToString().Trim() == string.Empty) && obj.ToString()[0] != Convert.ToChar(31))
+								if (serial != null && serial.ToString().Trim() != string.Empty && serial.ToString()[0] != Convert.ToChar(31))
 								{
-									CryptoFileService.wmiSerial = obj.ToString().Trim();
+									CryptoFileService.wmiSerial = serial.ToString().Trim();
 									return CryptoFileService.wmiSerial;
 								}
 							}
 							// Candidates are kept in discovery order, so the first matching
 							// candidate in this order wins in the second pass.
-							arrayList.Add(managementObject[ResourceTable.StringTable.GetString(1088)].ToString());
+							candidates.Add(managementObject[ResourceTable.StringTable.GetString(1088)].ToString());
 						}
 					}
 				}
@@ -611,23 +537,23 @@ namespace HardwareFingerprinting
 				// For each candidate key, scans the second query for a row whose property 1240
 				// matches it. An unusable value there ends the scan for that key only, and the
 				// next candidate is tried.
-				foreach (string text in arrayList)
+				foreach (string candidate in candidates)
 				{
 					foreach (ManagementObject managementObject2 in managementObjectCollection)
 					{
 						if (managementObject2[ResourceTable.StringTable.GetString(1240)] != null)
 						{
-							string text2 = managementObject2[ResourceTable.StringTable.GetString(1240)].ToString();
-							if (text2 == text && managementObject2[ResourceTable.StringTable.GetString(1142)] != null)
+							string key = managementObject2[ResourceTable.StringTable.GetString(1240)].ToString();
+							if (key == candidate && managementObject2[ResourceTable.StringTable.GetString(1142)] != null)
 							{
-								object obj2 = managementObject2[ResourceTable.StringTable.GetString(1142)];
-								if (obj2 == null || obj2.ToString() == string.Empty || obj2.ToString()[0] == Convert.ToChar(31))
+								object serial = managementObject2[ResourceTable.StringTable.GetString(1142)];
+								if (serial == null || serial.ToString() == string.Empty || serial.ToString()[0] == Convert.ToChar(31))
 								{
 									break;
 								}
 								// Unlike the first pass, this value also has every occurrence of
 								// entry 244 removed.
-								CryptoFileService.wmiSerial = obj2.ToString().Trim().Replace(ResourceTable.StringTable.GetString(244), "");
+								CryptoFileService.wmiSerial = serial.ToString().Trim().Replace(ResourceTable.StringTable.GetString(244), "");
 								return CryptoFileService.wmiSerial;
 							}
 						}
