@@ -50,22 +50,22 @@ namespace HardwareFingerprinting
             public string ClientVersion = "";
 
             /// <summary>Sets the six paths from the root element's attributes of the same names.</summary>
-            public void ReadDocument(LicenseDocument e)
+            public void ReadDocument(LicenseDocument document)
             {
-                var o = e.GetRoot();
+                var root = document.GetRoot();
 
-                Description = o.GetAttribute(nameof(Description)) ?? "";
-                CachePath = o.GetAttribute(nameof(CachePath)) ?? "";
-                furdAu8J0I = o.GetAttribute(nameof(furdAu8J0I)) ?? "";
-                ArchivePath = o.GetAttribute(nameof(ArchivePath)) ?? "";
-                bnAdvlWarg = o.GetAttribute(nameof(bnAdvlWarg)) ?? "";
-                ClientVersion = o.GetAttribute(nameof(ClientVersion)) ?? "";
+                Description = root.GetAttribute(nameof(Description)) ?? "";
+                CachePath = root.GetAttribute(nameof(CachePath)) ?? "";
+                furdAu8J0I = root.GetAttribute(nameof(furdAu8J0I)) ?? "";
+                ArchivePath = root.GetAttribute(nameof(ArchivePath)) ?? "";
+                bnAdvlWarg = root.GetAttribute(nameof(bnAdvlWarg)) ?? "";
+                ClientVersion = root.GetAttribute(nameof(ClientVersion)) ?? "";
             }
 
             /// <summary>The path resolved against the folder of the file; an absolute path stays.</summary>
-            public string ResolvePath(string e, string o)
+            public string ResolvePath(string file, string path)
             {
-                return Path.Combine(Path.GetDirectoryName(Path.GetFullPath(e)), o);
+                return Path.Combine(Path.GetDirectoryName(Path.GetFullPath(file)), path);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -422,112 +422,106 @@ namespace HardwareFingerprinting
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void ImportBytes(byte[] e)
+            public void ImportBytes(byte[] data)
             {
-                var o = new MemoryStream();
+                var encrypted = new MemoryStream();
 
-                o.Write(e, 0, e.Length);
+                encrypted.Write(data, 0, data.Length);
 
-                var w = new CryptoFileService();
-                var x = w.DecryptStream(o, true);
-                var y = new MemoryStream(x.Length);
+                var service = new CryptoFileService();
+                var plain = service.DecryptStream(encrypted, true);
+                var plainStream = new MemoryStream(plain.Length);
 
-                y.Position = 0;
-                y.Write(x, 0, x.Length);
+                plainStream.Position = 0;
+                plainStream.Write(plain, 0, plain.Length);
 
-                y.Position = 0;
-                var z = new LicenseDocument(y);
+                plainStream.Position = 0;
+                var document = new LicenseDocument(plainStream);
 
-                y.Close();
+                plainStream.Close();
 
-                ReadDocument(z);
+                ReadDocument(document);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void LoadFromFile(string e)
+            public void LoadFromFile(string file)
             {
-                var o = new FileStream(e, FileMode.Open, FileAccess.Read);
+                var stream = new FileStream(file, FileMode.Open, FileAccess.Read);
 
-                o.Position = 0;
-                var w = new byte[o.Length];
-                o.Read(w, 0, w.Length);
-                o.Close();
+                stream.Position = 0;
+                var data = new byte[stream.Length];
+                stream.Read(data, 0, data.Length);
+                stream.Close();
 
-                var x = w;
+                var encrypted = new MemoryStream();
 
-                var y = new MemoryStream();
+                encrypted.Write(data, 0, data.Length);
 
-                y.Write(x, 0, x.Length);
+                var service = new CryptoFileService();
+                var plain = service.DecryptStream(encrypted, true);
+                var plainStream = new MemoryStream(plain.Length);
 
-                var z = new CryptoFileService();
-                var aa = z.DecryptStream(y, true);
-                var ab = new MemoryStream(aa.Length);
+                plainStream.Position = 0;
+                plainStream.Write(plain, 0, plain.Length);
 
-                ab.Position = 0;
-                ab.Write(aa, 0, aa.Length);
+                plainStream.Position = 0;
+                var document = new LicenseDocument(plainStream);
 
-                ab.Position = 0;
-                var ac = new LicenseDocument(ab);
+                plainStream.Close();
 
-                ab.Close();
-
-                ReadDocument(ac);
+                ReadDocument(document);
 
                 if (Description.Length > 0)
                 {
-                    Description = ResolvePath(e, Description);
+                    Description = ResolvePath(file, Description);
                 }
 
                 if (CachePath.Length > 0)
                 {
-                    CachePath = ResolvePath(e, CachePath);
+                    CachePath = ResolvePath(file, CachePath);
                 }
 
                 if (furdAu8J0I.Length > 0)
                 {
-                    furdAu8J0I = ResolvePath(e, furdAu8J0I);
+                    furdAu8J0I = ResolvePath(file, furdAu8J0I);
                 }
 
                 if (ArchivePath.Length > 0)
                 {
-                    ArchivePath = ResolvePath(e, ArchivePath);
+                    ArchivePath = ResolvePath(file, ArchivePath);
                 }
 
                 if (bnAdvlWarg.Length > 0)
                 {
-                    bnAdvlWarg = ResolvePath(e, bnAdvlWarg);
+                    bnAdvlWarg = ResolvePath(file, bnAdvlWarg);
                 }
 
                 if (ClientVersion.Length > 0)
                 {
-                    ClientVersion = ResolvePath(e, ClientVersion);
+                    ClientVersion = ResolvePath(file, ClientVersion);
                 }
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void ParseBytes(byte[] e)
+            public void ParseBytes(byte[] data)
             {
-                var o = e;
+                var encrypted = new MemoryStream();
 
-                var w = o;
+                encrypted.Write(data, 0, data.Length);
 
-                var x = new MemoryStream();
+                var service = new CryptoFileService();
+                var plain = service.DecryptStream(encrypted, true);
+                var plainStream = new MemoryStream(plain.Length);
 
-                x.Write(w, 0, w.Length);
+                plainStream.Position = 0;
+                plainStream.Write(plain, 0, plain.Length);
 
-                var y = new CryptoFileService();
-                var z = y.DecryptStream(x, true);
-                var aa = new MemoryStream(z.Length);
+                plainStream.Position = 0;
+                var document = new LicenseDocument(plainStream);
 
-                aa.Position = 0;
-                aa.Write(z, 0, z.Length);
+                plainStream.Close();
 
-                aa.Position = 0;
-                var ab = new LicenseDocument(aa);
-
-                aa.Close();
-
-                ReadDocument(ab);
+                ReadDocument(document);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -602,23 +596,23 @@ namespace HardwareFingerprinting
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public LicenseDocument DecodeDocument(byte[] e)
+            public LicenseDocument DecodeDocument(byte[] data)
             {
-                var o = new MemoryStream();
+                var encrypted = new MemoryStream();
 
-                o.Write(e, 0, e.Length);
+                encrypted.Write(data, 0, data.Length);
 
-                var w = new CryptoFileService();
-                var x = w.DecryptStream(o, true);
-                var y = new MemoryStream(x.Length);
+                var service = new CryptoFileService();
+                var plain = service.DecryptStream(encrypted, true);
+                var plainStream = new MemoryStream(plain.Length);
 
-                y.Position = 0;
-                y.Write(x, 0, x.Length);
+                plainStream.Position = 0;
+                plainStream.Write(plain, 0, plain.Length);
 
-                y.Position = 0;
-                var z = new LicenseDocument(y);
+                plainStream.Position = 0;
+                var document = new LicenseDocument(plainStream);
 
-                return z;
+                return document;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -665,51 +659,51 @@ namespace HardwareFingerprinting
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public LicenseDocument ReadDocumentFile(string e)
+            public LicenseDocument ReadDocumentFile(string file)
             {
-                var o = new FileStream(e, FileMode.Open, FileAccess.Read);
+                var stream = new FileStream(file, FileMode.Open, FileAccess.Read);
 
-                o.Position = 0;
-                var w = new byte[o.Length];
-                o.Read(w, 0, w.Length);
-                o.Close();
+                stream.Position = 0;
+                var data = new byte[stream.Length];
+                stream.Read(data, 0, data.Length);
+                stream.Close();
 
-                return DecodeDocument(w);
+                return DecodeDocument(data);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void SaveToFile(string e)
+            public void LoadFromPlainFile(string file)
             {
-                ReadDocument(new LicenseDocument(e));
+                ReadDocument(new LicenseDocument(file));
 
                 if (Description.Length > 0)
                 {
-                    Description = ResolvePath(e, Description);
+                    Description = ResolvePath(file, Description);
                 }
 
                 if (CachePath.Length > 0)
                 {
-                    CachePath = ResolvePath(e, CachePath);
+                    CachePath = ResolvePath(file, CachePath);
                 }
 
                 if (furdAu8J0I.Length > 0)
                 {
-                    furdAu8J0I = ResolvePath(e, furdAu8J0I);
+                    furdAu8J0I = ResolvePath(file, furdAu8J0I);
                 }
 
                 if (ArchivePath.Length > 0)
                 {
-                    ArchivePath = ResolvePath(e, ArchivePath);
+                    ArchivePath = ResolvePath(file, ArchivePath);
                 }
 
                 if (bnAdvlWarg.Length > 0)
                 {
-                    bnAdvlWarg = ResolvePath(e, bnAdvlWarg);
+                    bnAdvlWarg = ResolvePath(file, bnAdvlWarg);
                 }
 
                 if (ClientVersion.Length > 0)
                 {
-                    ClientVersion = ResolvePath(e, ClientVersion);
+                    ClientVersion = ResolvePath(file, ClientVersion);
                 }
             }
         }

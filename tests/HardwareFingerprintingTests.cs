@@ -130,11 +130,11 @@ public class HardwareFingerprintingTests
 	}
 
 	[Fact]
-	public void PlainSettingsLoadThroughSaveToFile()
+	public void PlainSettingsLoadWithPathsResolved()
 	{
 		string file = TempFile("settings.xml", Encoding.UTF8.GetBytes(Settings));
 		var settings = new CryptoFileService.InfoSerializer();
-		settings.SaveToFile(file);
+		settings.LoadFromPlainFile(file);
 		Assert.Equal(Path.Combine(Path.GetDirectoryName(file), "docs/readme.txt"), settings.Description);
 	}
 
