@@ -1,21 +1,9 @@
 namespace HardwareFingerprinting
 {
     using System;
-    using System.ComponentModel;
-    using System.Diagnostics.CodeAnalysis;
-    using System.Drawing;
     using System.IO;
-    using System.Management;
-    using System.Net.NetworkInformation;
-    using System.Net.Sockets;
-    using System.Reflection;
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
-    using System.Runtime.InteropServices.ComTypes;
-    using System.Security.Cryptography;
-    using System.Security.Cryptography.X509Certificates;
-    using System.Text;
-    using System.Windows.Forms;
 
     internal sealed partial class CryptoFileService
     {

@@ -1,7 +1,5 @@
 using System;
-using HardwareFingerprinting;
 using System.Management;
-using System.Text;
 using System.Collections;
 
 namespace HardwareFingerprinting
